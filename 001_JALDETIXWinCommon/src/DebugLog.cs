@@ -83,7 +83,7 @@ namespace JALDETIX.Win.Common
         /// <param name="member">メンバー名。自分でし設定しない</param>
         /// <param name="line">ソースの行番号。自分でし設定しない</param>
         public static void PutLog(
-            string msg, Division div,
+            string msg, Division div = Division.Information,
             [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0)
         {
             // Messages below the configured level are dropped before any file access, so filtered

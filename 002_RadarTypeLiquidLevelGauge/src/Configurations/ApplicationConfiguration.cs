@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.IO.Ports;
 using System.Text;
 
 namespace RadarTypeLiquidLevelGauge.Configurations
@@ -60,7 +61,7 @@ namespace RadarTypeLiquidLevelGauge.Configurations
             var key = "DebugLog_KeepDays";
             if (appConf.TryGetValue(key, out var keepDaysStr) && int.TryParse(keepDaysStr, out var tempKeepDays)) { this.KeepDays = tempKeepDays; }
 
-            this.OutputLevel = DebugLog.Division.LOW;
+            this.OutputLevel = DebugLog.Division.Debug;
             key = "DebugLog_OutputLevel";
             // The parsed integer is cast to Division as is.
             if (appConf.TryGetValue(key, out var outputLevelStr) && int.TryParse(outputLevelStr, out var tempOutputLevel)) { this.OutputLevel = (DebugLog.Division)tempOutputLevel; }
@@ -78,5 +79,40 @@ namespace RadarTypeLiquidLevelGauge.Configurations
         }
     }
 
-    
+    /// <summary>
+    /// Serial port options for the parent unit read from appSettings, each falling back to its
+    /// default when the key is missing or not valid.
+    /// </summary>
+    class ParentUnitSection
+    {
+        public ParentUnitSection(IReadOnlyDictionary<string, string> appConf)
+        {
+            this.BaudRate = 9600;
+            if (appConf.TryGetValue("ParentUnit_BaudRate", out var baudRateStr) && int.TryParse(baudRateStr, out var tempBaudRate)) { this.BaudRate = tempBaudRate; }
+
+            this.Parity = Parity.None;
+            if (appConf.TryGetValue("ParentUnit_Parity", out var parityStr) && Enum.TryParse(parityStr, out Parity tempParity) && Enum.IsDefined(typeof(Parity), tempParity)) { this.Parity = tempParity; }
+
+            this.DataBits = 8;
+            if (appConf.TryGetValue("ParentUnit_DataBits", out var dataBitsStr) && int.TryParse(dataBitsStr, out var tempDataBits)) { this.DataBits = tempDataBits; }
+
+            this.StopBits = StopBits.One;
+            if (appConf.TryGetValue("ParentUnit_StopBits", out var stopBitsStr) && Enum.TryParse(stopBitsStr, out StopBits tempStopBits) && Enum.IsDefined(typeof(StopBits), tempStopBits)) { this.StopBits = tempStopBits; }
+        }
+
+        public int BaudRate { get; }
+        public Parity Parity { get; }
+        public int DataBits { get; }
+        public StopBits StopBits { get; }
+
+        public override string ToString()
+        {
+            var sb = new StringBuilder();
+            sb.Append(string.Format("{0}BaudRate={1}", Environment.NewLine, this.BaudRate));
+            sb.Append(string.Format("{0}Parity={1}", Environment.NewLine, this.Parity));
+            sb.Append(string.Format("{0}DataBits={1}", Environment.NewLine, this.DataBits));
+            sb.Append(string.Format("{0}StopBits={1}", Environment.NewLine, this.StopBits));
+            return sb.ToString();
+        }
+    }
 }

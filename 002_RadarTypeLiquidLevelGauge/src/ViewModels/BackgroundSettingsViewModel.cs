@@ -88,7 +88,7 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
             // The "CloseCommand" key must match the messenger key the view's close action listens
             // for, or the dialog stays open.
             Messenger.Raise(new WindowActionMessage(WindowAction.Close, "CloseCommand"));
-            DebugLog.PutLog("OKボタン押下", DebugLog.Division.Info);
+            DebugLog.PutLog("OKボタン押下", DebugLog.Division.Information);
         }
 
         #endregion
@@ -124,7 +124,7 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
             _applied = false;
 
             Messenger.Raise(new WindowActionMessage(WindowAction.Close, "CloseCommand"));
-            DebugLog.PutLog("キャンセルボタン押下", DebugLog.Division.Info);
+            DebugLog.PutLog("キャンセルボタン押下", DebugLog.Division.Information);
         }
 
         #endregion

@@ -82,7 +82,7 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
         /// Placeholder used when no combo box title is given, so the view always has an object to
         /// bind to.
         /// </summary>
-        public MessageBoxComboBoxItem ComboBoxItem { get; } = new MessageBoxComboBoxItem(null, null);
+        public MessageBoxComboBoxItem ComboBoxItem { get; } = new MessageBoxComboBoxItem(null, null, null);
 
         public MessageBoxColorItems ColorItems { get; } = new MessageBoxColorItems("", null);
 

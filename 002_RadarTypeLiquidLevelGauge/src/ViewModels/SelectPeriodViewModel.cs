@@ -67,7 +67,7 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
             _applied = true;
             Messenger.Raise(new WindowActionMessage(WindowAction.Close, "CloseCommand"));
 
-            JALDETIX.Win.Common.DebugLog.PutLog("OKボタン押下", JALDETIX.Win.Common.DebugLog.Division.DEBUG);
+            JALDETIX.Win.Common.DebugLog.PutLog("OKボタン押下", JALDETIX.Win.Common.DebugLog.Division.Debug);
         }
 
         private ViewModelCommand _cancelCommand;
@@ -83,7 +83,7 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
         {
             _applied = false;
             Messenger.Raise(new WindowActionMessage(WindowAction.Close, "CloseCommand"));
-            JALDETIX.Win.Common.DebugLog.PutLog("キャンセルボタン押下", JALDETIX.Win.Common.DebugLog.Division.DEBUG);
+            JALDETIX.Win.Common.DebugLog.PutLog("キャンセルボタン押下", JALDETIX.Win.Common.DebugLog.Division.Debug);
         }
 
         public SelectPeriodViewModel()

@@ -18,7 +18,7 @@ namespace RadarTypeLiquidLevelGauge.Models.ChildUnit
 		/// This holder owns the settings file; every Set method changes the shared Setting object
 		/// and then rewrites the whole file.
 		/// </summary>
-		private readonly ChildUnitSettingHolder _childUnitSettingHolder = new ChildUnitSettingHolder(isTmp: true);
+		private readonly ChildUnitSettingHolder _childUnitSettingHolder = new ChildUnitSettingHolder(needsToLoad: true);
 
 		/// <summary>
 		/// コンストラクタ。

@@ -180,8 +180,8 @@ namespace RadarTypeLiquidLevelGauge.Models.ChildUnitSetting
                     // コメント２以降の列がなかった場合、既定値で作成する
                     if (conf.Title == "コメント２")
                     {
-                        DebugLog.PutLog(tempError, DebugLog.Division.HIGH);
-                        // The short row is logged at HIGH level but still succeeds, and the
+                        DebugLog.PutLog(tempError, DebugLog.Division.Warning);
+                        // The short row is logged as a warning but still succeeds, and the
                         // remaining fields take constructor defaults.
                         toData = new ChildUnitSetting((int)itemList[0], (string)itemList[1], (string)itemList[2], (bool)itemList[3]);
                         return true;

@@ -20,7 +20,7 @@ namespace RadarTypeLiquidLevelGauge.Models.ChildUnitSetting
             if (needsToLoad)
             {
                 string errorMessage;
-                if (!this.LoadFromTsv(out errorMessage)) { DebugLog.PutLog("子機設定ファイルの読込失敗。" + this.FilePath + "。" + errorMessage, DebugLog.Division.HIGH); }
+                if (!this.LoadFromTsv(out errorMessage)) { DebugLog.PutLog("子機設定ファイルの読込失敗。" + this.FilePath + "。" + errorMessage, DebugLog.Division.Warning); }
             }
             this.AutoAddItems();
         }

@@ -24,7 +24,7 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 					JALDETIX.Win.Common.DebugLog.PutLog(
 						"測定履歴ファイルの読込失敗。" + FilePath +
 						"。" + errorStr,
-						JALDETIX.Win.Common.DebugLog.Division.Notification );
+						JALDETIX.Win.Common.DebugLog.Division.Information );
 				}
 			}
 		}
@@ -137,7 +137,7 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 			}
 			catch ( Exception ex )
 			{
-				JALDETIX.Win.Common.DebugLog.PutLog( $"{ex}", JALDETIX.Win.Common.DebugLog.Division.ErrorNotification );
+				JALDETIX.Win.Common.DebugLog.PutLog( $"{ex}", JALDETIX.Win.Common.DebugLog.Division.Error );
 			}
 
 			return null;
@@ -194,7 +194,7 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 				JALDETIX.Win.Common.DebugLog.PutLog(
 							$"既に存在する履歴のため設定しない。" +
 							$"FilePath：{FilePath}。item:{item}",
-							JALDETIX.Win.Common.DebugLog.Division.Notification );
+							JALDETIX.Win.Common.DebugLog.Division.Information );
 				return;
 			}
 

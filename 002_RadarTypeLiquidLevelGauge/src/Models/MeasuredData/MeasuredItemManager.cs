@@ -7,7 +7,6 @@ using System.Threading;
 using JALDETIX.Win.Common;
 
 using RadarTypeLiquidLevelGauge.Models.ChildUnit;
-using RadarTypeLiquidLevelGauge.Models.MeasurementSettingData;
 using RadarTypeLiquidLevelGauge.ParentUnitController;
 using RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData;
 
@@ -224,7 +223,7 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 						var holder = holders.Find(n => n.FilePath == MeasuredItemHolder.GetFilePath(item.MeasurementDateTime));
 						if (holder == null)
 						{
-							holder = new MeasuredItemHolder(isTmp: true, item.MeasurementDateTime);
+							holder = new MeasuredItemHolder(needsToLoad: true, item.MeasurementDateTime);
 							holders.Add(holder);
 						}
 
@@ -282,7 +281,7 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 				await _semaphore.WaitAsync();
 				// Only loading the file is locked; filtering works on the loaded copy outside the
 				// semaphore.
-				MeasuredItemHolder temp = new MeasuredItemHolder(isTmp: true, current);
+				MeasuredItemHolder temp = new MeasuredItemHolder(needsToLoad: true, current);
 				_semaphore.Release();
 				MeasuredItem[] pr = temp.GetItems();
 				// A null or empty unit ID returns every sensor's items in the range.

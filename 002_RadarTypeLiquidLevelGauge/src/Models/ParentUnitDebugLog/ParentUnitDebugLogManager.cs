@@ -52,7 +52,7 @@ namespace RadarTypeLiquidLevelGauge.Models.ParentUnitDebugLog
                 catch (Exception ex)
                 {
                     // Errors are logged and polling continues with the next cycle.
-                    DebugLog.PutLog($"{ex}", DebugLog.Division.ERROR);
+                    DebugLog.PutLog($"{ex}", DebugLog.Division.Error);
                 }
                 // The token is not passed to the delay, so the loop can take up to 3 seconds to
                 // end after cancellation.

@@ -27,7 +27,7 @@ namespace RadarTypeLiquidLevelGauge.Models.SystemSetting
                 {
                     // A load failure is only logged as a warning. The holder stays usable with no
                     // items, and Comment then returns an empty string.
-                    DebugLog.PutLog($"システム設定ファイルの読込失敗。{FilePath}。{loadErrorMessage}", DebugLog.Division.WARNING);
+                    DebugLog.PutLog($"システム設定ファイルの読込失敗。{FilePath}。{loadErrorMessage}", DebugLog.Division.Warning);
                 }
             }
         }
@@ -120,7 +120,7 @@ namespace RadarTypeLiquidLevelGauge.Models.SystemSetting
             }
             else
             {
-                DebugLog.PutLog($"システム設定ファイルの保存に失敗。{FilePath}。{errorMessage}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"システム設定ファイルの保存に失敗。{FilePath}。{errorMessage}", DebugLog.Division.Error);
             }
         }
         #endregion

@@ -43,7 +43,7 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData
             {
                 // An empty column array gives null instead of an exception, so callers must check
                 // for null.
-                DebugLog.PutLog("受信データ項目数が0件のため、測定履歴データを生成できない。", DebugLog.Division.ERROR);
+                DebugLog.PutLog("受信データ項目数が0件のため、測定履歴データを生成できない。", DebugLog.Division.Error);
                 return null;
             }
 
@@ -59,14 +59,14 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData
             {
                 // Each field is checked for presence before it is parsed, so a short row logs
                 // which field was missing instead of throwing IndexOutOfRangeException.
-                DebugLog.PutLog($"測定日時（年）が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"測定日時（年）が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.Error);
                 return null;
             }
 
             // 測定日時（年）の変換処理
             if (!int.TryParse(columns[itemsIndex], out var year))
             {
-                DebugLog.PutLog($"測定日時（年）が整数でないため、測定履歴データを生成できない。測定日時（年）={columns[itemsIndex]}。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"測定日時（年）が整数でないため、測定履歴データを生成できない。測定日時（年）={columns[itemsIndex]}。{dataString}", DebugLog.Division.Error);
                 return null;
             }
             itemsIndex++;   // 読込位置を1つ進める
@@ -74,14 +74,14 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData
             // 要素数が少ない場合
             if (columns.Length <= itemsIndex)
             {
-                DebugLog.PutLog($"測定日時（月）が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"測定日時（月）が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.Error);
                 return null;
             }
 
             // 測定日時（月）の変換処理
             if (!int.TryParse(columns[itemsIndex], out var month))
             {
-                DebugLog.PutLog($"測定日時（月）が整数でないため、測定履歴データを生成できない。測定日時（月）={columns[itemsIndex]}。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"測定日時（月）が整数でないため、測定履歴データを生成できない。測定日時（月）={columns[itemsIndex]}。{dataString}", DebugLog.Division.Error);
                 return null;
             }
             itemsIndex++;   // 読込位置を1つ進める
@@ -89,14 +89,14 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData
             // 要素数が少ない場合
             if (columns.Length <= itemsIndex)
             {
-                DebugLog.PutLog($"測定日時（日）が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"測定日時（日）が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.Error);
                 return null;
             }
 
             // 測定日時（日）の変換処理
             if (!int.TryParse(columns[itemsIndex], out var day))
             {
-                DebugLog.PutLog($"測定日時（日）が整数でないため、測定履歴データを生成できない。測定日時（日）={columns[itemsIndex]}。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"測定日時（日）が整数でないため、測定履歴データを生成できない。測定日時（日）={columns[itemsIndex]}。{dataString}", DebugLog.Division.Error);
                 return null;
             }
             itemsIndex++;   // 読込位置を1つ進める
@@ -104,14 +104,14 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData
             // 要素数が少ない場合
             if (columns.Length <= itemsIndex)
             {
-                DebugLog.PutLog($"測定日時（時）が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"測定日時（時）が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.Error);
                 return null;
             }
 
             // 測定日時（時）の変換処理
             if (!int.TryParse(columns[itemsIndex], out var hour))
             {
-                DebugLog.PutLog($"測定日時（時）が整数でないため、測定履歴データを生成できない。測定日時（時）={columns[itemsIndex]}。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"測定日時（時）が整数でないため、測定履歴データを生成できない。測定日時（時）={columns[itemsIndex]}。{dataString}", DebugLog.Division.Error);
                 return null;
             }
             itemsIndex++;   // 読込位置を1つ進める
@@ -119,14 +119,14 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData
             // 要素数が少ない場合
             if (columns.Length <= itemsIndex)
             {
-                DebugLog.PutLog($"測定日時（分）が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"測定日時（分）が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.Error);
                 return null;
             }
 
             // 測定日時（分）の変換処理
             if (!int.TryParse(columns[itemsIndex], out var minutes))
             {
-                DebugLog.PutLog($"測定日時（分）が整数でないため、測定履歴データを生成できない。測定日時（分）={columns[itemsIndex]}。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"測定日時（分）が整数でないため、測定履歴データを生成できない。測定日時（分）={columns[itemsIndex]}。{dataString}", DebugLog.Division.Error);
                 return null;
             }
             itemsIndex++;   // 読込位置を1つ進める
@@ -134,14 +134,14 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData
             // 要素数が少ない場合
             if (columns.Length <= itemsIndex)
             {
-                DebugLog.PutLog($"測定日時（秒）が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"測定日時（秒）が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.Error);
                 return null;
             }
 
             // 測定日時（秒）の変換処理
             if (!int.TryParse(columns[itemsIndex], out var seconds))
             {
-                DebugLog.PutLog($"測定日時（秒）が整数でないため、測定履歴データを生成できない。測定日時（秒）={columns[itemsIndex]}。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"測定日時（秒）が整数でないため、測定履歴データを生成できない。測定日時（秒）={columns[itemsIndex]}。{dataString}", DebugLog.Division.Error);
                 return null;
             }
             itemsIndex++;   // 読込位置を1つ進める
@@ -153,7 +153,7 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData
             // read with the current culture.
             if (!DateTime.TryParse(datetimeString, out var measurementDateTime))
             {
-                DebugLog.PutLog($"測定日時のフォーマットが正しくないため、測定履歴データを生成できない。日時={datetimeString}。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"測定日時のフォーマットが正しくないため、測定履歴データを生成できない。日時={datetimeString}。{dataString}", DebugLog.Division.Error);
                 return null;
             }
             itemsIndex++;   // 読込位置を1つ進める
@@ -161,7 +161,7 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData
             // 要素数が少ない場合
             if (columns.Length <= itemsIndex)
             {
-                DebugLog.PutLog($"液量の残量率が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"液量の残量率が存在しないため、測定履歴データを生成できない。{dataString}", DebugLog.Division.Error);
                 return null;
             }
 
@@ -169,7 +169,7 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData
             if (!int.TryParse(columns[itemsIndex], out var remainingRate))
             {
                 // The remaining rate is not range-checked, so any integer is accepted.
-                DebugLog.PutLog($"液量の残量率が整数でないため、測定履歴データを生成できない。液量の残量率={columns[itemsIndex]}。{dataString}", DebugLog.Division.ERROR);
+                DebugLog.PutLog($"液量の残量率が整数でないため、測定履歴データを生成できない。液量の残量率={columns[itemsIndex]}。{dataString}", DebugLog.Division.Error);
                 return null;
             }
 
