@@ -49,6 +49,34 @@ namespace RadarTypeLiquidLevelGauge.Views
             {
                 window.Close();
             }
+            else if (message is TransitionMessage transition)
+            {
+                Open(window, transition);
+            }
+        }
+
+        /// <summary>
+        /// メッセージのキーに応じたウィンドウを、メッセージのビューモデルで開く。ダイアログは閉じるまで戻らない。
+        /// </summary>
+        private static void Open(Window owner, TransitionMessage transition)
+        {
+            Window target;
+            switch (transition.MessageKey)
+            {
+                case "MessageBoxCommand":
+                    target = new MessageBoxWindow();
+                    break;
+                case "ShowDialogBackgroundSettings":
+                    target = new BackgroundSettingsWindow();
+                    break;
+                default:
+                    DebugLog.PutLog($"メッセージキーに対応するウィンドウがない。{transition.MessageKey}", DebugLog.Division.Error);
+                    return;
+            }
+
+            target.Owner = owner;
+            target.DataContext = transition.TransitionViewModel;
+            target.ShowDialog();
         }
     }
 }
