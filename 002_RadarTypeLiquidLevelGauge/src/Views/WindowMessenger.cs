@@ -56,11 +56,12 @@ namespace RadarTypeLiquidLevelGauge.Views
         }
 
         /// <summary>
-        /// メッセージのキーに応じたウィンドウを、メッセージのビューモデルで開く。ダイアログは閉じるまで戻らない。
+        /// メッセージのキーに応じたウィンドウを、メッセージのビューモデルで開く。グラフ以外はダイアログで、閉じるまで戻らない。
         /// </summary>
         private static void Open(Window owner, TransitionMessage transition)
         {
             Window target;
+            var isDialog = true;
             switch (transition.MessageKey)
             {
                 case "MessageBoxCommand":
@@ -69,6 +70,13 @@ namespace RadarTypeLiquidLevelGauge.Views
                 case "ShowDialogBackgroundSettings":
                     target = new BackgroundSettingsWindow();
                     break;
+                case "ShowDialogSelectPeriodCommand":
+                    target = new SelectPeriodWindow();
+                    break;
+                case "ShowGraphWindow":
+                    target = new GraphWindow();
+                    isDialog = false;
+                    break;
                 default:
                     DebugLog.PutLog($"メッセージキーに対応するウィンドウがない。{transition.MessageKey}", DebugLog.Division.Error);
                     return;
@@ -76,7 +84,14 @@ namespace RadarTypeLiquidLevelGauge.Views
 
             target.Owner = owner;
             target.DataContext = transition.TransitionViewModel;
-            target.ShowDialog();
+            if (isDialog)
+            {
+                target.ShowDialog();
+            }
+            else
+            {
+                target.Show();
+            }
         }
     }
 }
