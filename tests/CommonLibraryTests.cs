@@ -84,6 +84,32 @@ namespace RadarTypeLiquidLevelGauge.Tests
             Assert.False(taskManager.IsActive());
         }
 
+        [Fact]
+        public void TaskManagerWaitEndAllStillWaitsForTheOthersWhenATaskEndsCancelled()
+        {
+            var taskManager = new TaskManager();
+            var cancelledSource = new CancellationTokenSource();
+            var cancelled = new Task(() =>
+            {
+                while (true) cancelledSource.Token.ThrowIfCancellationRequested();
+            }, cancelledSource.Token);
+            var slowSource = new CancellationTokenSource();
+            var slow = new Task(() =>
+            {
+                while (!slowSource.Token.IsCancellationRequested) Thread.Sleep(10);
+                Thread.Sleep(300);
+            });
+            taskManager.AddTask(cancelled, "cancelled", cancelledSource);
+            taskManager.AddTask(slow, "slow", slowSource);
+            cancelled.Start();
+            slow.Start();
+
+            Assert.True(taskManager.WaitEndAll(5000));
+
+            Assert.True(cancelled.IsCanceled);
+            Assert.True(slow.IsCompleted);
+        }
+
         [DataContract]
         public class SampleModel : IDeepCopyable<SampleModel>
         {

@@ -53,6 +53,20 @@ namespace RadarTypeLiquidLevelGauge.Tests
         }
 
         [Fact]
+        public void AppendingOneReadingKeepsTheUnsavedReadingsForTheNextSave()
+        {
+            var day = new DateTime(2024, 3, 5);
+            SaveDay(day, Item(day.AddHours(10), 1, 50));
+            var holder = new MeasuredItemHolder(true, day);
+            holder.AddItem(Item(day.AddHours(10.25), 1, 45));
+
+            Assert.True(holder.SaveToTsv(Item(day.AddHours(10.5), 1, 40), out var message), message);
+            Assert.True(holder.SaveToTsv(false, out message), message);
+
+            Assert.Contains("2024/03/05 10:15:00\t1\t0002\t45\tタンク1\t", File.ReadAllLines(holder.FilePath, Encoding.UTF8));
+        }
+
+        [Fact]
         public void LastMeasuredTimeIsTheNewestReadingAndTheNextFetchStartsAnIntervalAfterIt()
         {
             SaveDay(new DateTime(2024, 3, 4), Item(new DateTime(2024, 3, 4, 23, 45, 0), 1, 50));

@@ -60,7 +60,10 @@ namespace RadarTypeLiquidLevelGauge.Tests
             Assert.Null(badSize);
 
             var (_, empty) = BaseData.CreateReceiveData(Frame("05"));
-            Assert.True(((GetMeasurementHistoryResponseData)empty).IsReadSuccessful);
+            var emptyReply = (GetMeasurementHistoryResponseData)empty;
+            Assert.True(emptyReply.IsReadSuccessful);
+            Assert.Empty(emptyReply.Items);
+            Assert.Contains("IsReadSuccessful: True", emptyReply.ToString());
         }
 
         [Fact]

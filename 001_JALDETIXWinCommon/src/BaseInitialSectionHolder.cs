@@ -91,11 +91,17 @@ namespace JALDETIX.Win.Common
         protected SolidColorBrush GetSolidColorBrush(string key, SolidColorBrush defaultValue)
         {
             // ConvertFromString throws on text that is not a color rather than returning null, so
-            // a bad stored value raises an exception instead of returning defaultValue.
-            var convertedColor = ColorConverter.ConvertFromString(GetString(key, ConvertSolidColorBrushToColorCode(defaultValue)));
-            if (convertedColor != null)
+            // a bad stored value is caught here and gives defaultValue.
+            try
             {
-                return new SolidColorBrush((Color)convertedColor);
+                var convertedColor = ColorConverter.ConvertFromString(GetString(key, ConvertSolidColorBrushToColorCode(defaultValue)));
+                if (convertedColor != null)
+                {
+                    return new SolidColorBrush((Color)convertedColor);
+                }
+            }
+            catch (FormatException)
+            {
             }
             return defaultValue;
         }

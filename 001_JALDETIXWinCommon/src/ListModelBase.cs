@@ -456,9 +456,10 @@ namespace JALDETIX.Win.Common
 
                 if (AllowEdit)
                 {
-                    // Only appends data to the file. _items is not updated, yet the snapshot is
-                    // still reset from _items.
-                    _originalItems = _items.Select(n => n.DeepCopy()).ToList(); //ディープコピー
+                    // Only appends data to the file. _items is not updated; the snapshot gets the
+                    // appended record so that it still matches the file and unsaved edits stay
+                    // unsaved.
+                    _originalItems.Add(data.DeepCopy()); //ディープコピー
                 }
             }
             catch (Exception ex)

@@ -124,26 +124,32 @@ namespace JALDETIX.Win.Common
                 //全タスクの終了待機。WaitAll()は、'null' 参照になる
                 foreach (var data in taskInformations)
                 {
-                    // A negative timeout waits without limit. A timeout of 0 only checks whether
-                    // the task is already complete.
-                    if (waitTimeoutMilliseconds < 0)
+                    try
                     {
-                        DebugLog.PutLog($"{DateTime.Now:yyyy/MM/dd HH:mm:ss.fff} タスク終了を無限に待機。{data.TaskName}");
-                        // Wait rethrows a faulted or cancelled task as AggregateException, which
-                        // the catch below logs. Any remaining tasks are then not waited on, and
-                        // true is still returned.
-                        data.Task.Wait();
-                    }
-                    else
-                    {
-                        DebugLog.PutLog($"{DateTime.Now:yyyy/MM/dd HH:mm:ss.fff} タスク終了を{waitTimeoutMilliseconds}ms 待機。{data.TaskName}");
-                        if (data.Task.Wait(waitTimeoutMilliseconds) == false)
+                        // A negative timeout waits without limit. A timeout of 0 only checks whether
+                        // the task is already complete.
+                        if (waitTimeoutMilliseconds < 0)
                         {
-                            DebugLog.PutLog($"{DateTime.Now:yyyy/MM/dd HH:mm:ss.fff} タスク終了待ちでタイムアウト。{data.TaskName}", DebugLog.Division.Error);
-                            // A timeout does not stop the loop, so each remaining task still gets
-                            // its own full timeout.
-                            retv = false;
+                            DebugLog.PutLog($"{DateTime.Now:yyyy/MM/dd HH:mm:ss.fff} タスク終了を無限に待機。{data.TaskName}");
+                            data.Task.Wait();
                         }
+                        else
+                        {
+                            DebugLog.PutLog($"{DateTime.Now:yyyy/MM/dd HH:mm:ss.fff} タスク終了を{waitTimeoutMilliseconds}ms 待機。{data.TaskName}");
+                            if (data.Task.Wait(waitTimeoutMilliseconds) == false)
+                            {
+                                DebugLog.PutLog($"{DateTime.Now:yyyy/MM/dd HH:mm:ss.fff} タスク終了待ちでタイムアウト。{data.TaskName}", DebugLog.Division.Error);
+                                // A timeout does not stop the loop, so each remaining task still gets
+                                // its own full timeout.
+                                retv = false;
+                            }
+                        }
+                    }
+                    catch (AggregateException e)
+                    {
+                        // Wait rethrows a faulted or cancelled task. That task has ended, so the
+                        // remaining tasks are still waited on.
+                        DebugLog.PutLog($"{DateTime.Now:yyyy/MM/dd HH:mm:ss.fff} タスクが例外で終了。{data.TaskName} {e.InnerException?.Message}", DebugLog.Division.Warning);
                     }
 
                     DebugLog.PutLog($"{DateTime.Now:yyyy/MM/dd HH:mm:ss.fff} タスクの終了を検知した。{data.TaskName}");

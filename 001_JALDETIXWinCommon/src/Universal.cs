@@ -287,8 +287,8 @@ namespace JALDETIX.Win.Common
                 return false;
             }
 
-            // コピー先のディレクトリがなければ作成する
-            if (!Directory.Exists(destinationDir))
+            // コピー先のディレクトリがなければ作成する。フォルダのないファイル名はカレントディレクトリ
+            if (destinationDir.Length > 0 && !Directory.Exists(destinationDir))
             {
                 try
                 {

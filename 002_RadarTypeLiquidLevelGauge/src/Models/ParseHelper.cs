@@ -76,8 +76,17 @@ namespace RadarTypeLiquidLevelGauge.Models
         /// <returns></returns>
         public static (string errorMessage, object toValue) TryParseSolidColorBrush(string title, string value, int? maxLength)
         {
-            // Accepts named colours and hex forms such as "#FF0000" or "#80FF0000".
-            var color = ColorConverter.ConvertFromString(value);
+            // Accepts named colours and hex forms such as "#FF0000" or "#80FF0000". Other text makes
+            // ConvertFromString throw, and is treated like a null result.
+            object color;
+            try
+            {
+                color = ColorConverter.ConvertFromString(value);
+            }
+            catch (FormatException)
+            {
+                color = null;
+            }
 
             // Colorとしてパースできない場合
             if (color == null)

@@ -158,9 +158,9 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
             {
                 return;
             }
-            // Auto-update stays on only if the dialog left either end open; a fully fixed range
-            // keeps ToDateTime as chosen on later timer ticks.
-            _isAutoUpdate = (!fromDateTime.HasValue || !toDateTime.HasValue);
+            // Auto-update moves only the end, so it stays on only if the dialog left the end open;
+            // a chosen end date is kept on later timer ticks.
+            _isAutoUpdate = !toDateTime.HasValue;
             if (fromDateTime != null)
             {
                 FromDateTime = fromDateTime.Value;
@@ -184,7 +184,11 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
 
             _periodicDispatcherTimer.Interval = TimeSpan.FromMinutes(5);
             _periodicDispatcherTimer.Tick += PeriodicTimer;
-            _periodicDispatcherTimer.Start();
+            // The window may have closed during the first refresh.
+            if (!IsDisposed)
+            {
+                _periodicDispatcherTimer.Start();
+            }
         }
 
         /// <summary>
@@ -212,7 +216,11 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
 
             await UpdateGraphAsync();
 
-            timer.Start();
+            // Dispose stops the timer when the window closes, possibly during the refresh.
+            if (!IsDisposed)
+            {
+                timer.Start();
+            }
         }
 
         /// <summary>

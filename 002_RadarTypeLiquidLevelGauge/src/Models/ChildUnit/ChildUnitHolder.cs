@@ -120,8 +120,8 @@ namespace RadarTypeLiquidLevelGauge.Models.ChildUnit
 			}
 
 			// Only other machine numbers are checked, so setting a unit to its own current ID
-			// succeeds. An empty ID is also refused while another sensor still has an empty ID.
-			var unitIdExisting = Items.FirstOrDefault(n => n.Setting.MachineNo != machineNo && (n.Setting.UnitId == unitId));
+			// succeeds. An empty ID clears the unit's ID and is never a duplicate.
+			var unitIdExisting = Items.FirstOrDefault(n => n.Setting.MachineNo != machineNo && unitId != string.Empty && (n.Setting.UnitId == unitId));
 			if (unitIdExisting != null)
 			{
 				DebugLog.PutLog(
@@ -132,27 +132,24 @@ namespace RadarTypeLiquidLevelGauge.Models.ChildUnit
 			}
 
 			unit.Setting.SetUnitId(unitId);
-			// This returns true even when writing the file fails; the failure appears only in the
-			// log.
-			SaveToTsv();
-
-			return true;
+			return SaveToTsv();
 		}
 
 		/// <summary>
 		/// 子機設定の情報を子機設定ファイルに保存する。
 		/// </summary>
-		private void SaveToTsv()
+		/// <returns>保存に成功したらtrue。失敗したらfalse。設定はメモリ上には残る。</returns>
+		private bool SaveToTsv()
 		{
-			// A failed write is only logged, so callers cannot see that the setting was kept in
-			// memory but not saved to the file.
 			if (_childUnitSettingHolder.SaveToTsv(true, out string message))
 			{
 				DebugLog.PutLog("子機設定ファイルの保存に成功。" + _childUnitSettingHolder.FilePath);
+				return true;
 			}
 			else
 			{
 				DebugLog.PutLog("子機設定ファイルの保存に失敗。" + _childUnitSettingHolder.FilePath + "。" + message, DebugLog.Division.Error);
+				return false;
 			}
 		}
 
@@ -176,8 +173,7 @@ namespace RadarTypeLiquidLevelGauge.Models.ChildUnit
 			}
 
 			unit.Setting.SetComment(comment);
-			SaveToTsv();
-			return true;
+			return SaveToTsv();
 		}
 
 		/// <summary>
@@ -200,8 +196,7 @@ namespace RadarTypeLiquidLevelGauge.Models.ChildUnit
 			}
 
 			unit.Setting.SetComment2(comment2);
-			SaveToTsv();
-			return true;
+			return SaveToTsv();
 		}
 
 		/// <summary>
@@ -223,9 +218,7 @@ namespace RadarTypeLiquidLevelGauge.Models.ChildUnit
 				return false;
 			}
 			unit.Setting.SetVisible(visible);
-			SaveToTsv();
-			
-			return true;
+			return SaveToTsv();
 		}
 
 		/// <summary>
@@ -248,8 +241,7 @@ namespace RadarTypeLiquidLevelGauge.Models.ChildUnit
 				return false;
 			}
 
-			SaveToTsv();
-			return true;
+			return SaveToTsv();
 		}
 	}
 }

@@ -149,7 +149,8 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 				try
 				{
 					// Catches up one hour per request until the requested hour ends after the
-					// current time, or until a request or save fails.
+					// current time, until the start no longer moves (an empty hour held at the
+					// previous hour is retried on the next pass), or until a request or save fails.
 					while (!_cancellationTokenSource.IsCancellationRequested)
 					{
 						DateTime fromDateTime = NextHistoryFetchStart;
@@ -163,7 +164,7 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 						// The start comes from saved history, so an hour that returned items moves
 						// the start just past the newest saved measurement.
 						NextHistoryFetchStart = CreateNextHistoryFetchStart(isHistoryEmpty: lastDateTime == null, NextHistoryFetchStart);
-						if (DateTime.Now < toDateTime)
+						if (DateTime.Now < toDateTime || NextHistoryFetchStart == fromDateTime)
 						{
 							break;
 						}

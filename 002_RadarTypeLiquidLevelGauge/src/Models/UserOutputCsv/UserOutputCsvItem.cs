@@ -96,6 +96,12 @@ namespace RadarTypeLiquidLevelGauge.Models.UserOutputCsv
                 return false;
             }
 
+            // コメント2が異なる場合
+            if (target.Comment2 != Comment2)
+            {
+                return false;
+            }
+
             // 一致する場合
             return true;
         }

@@ -51,7 +51,7 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData
             // data for tracing.
             var dataString = $"columns=【{string.Join(",", columns)}】";
             // itemsIndex steps through the columns in order: year, month, day, hour, minute,
-            // second, then remaining rate.
+            // second, day of week (skipped), then remaining rate.
             var itemsIndex = 0;
 
             // 要素数が少ない場合
@@ -156,7 +156,7 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData
                 DebugLog.PutLog($"測定日時のフォーマットが正しくないため、測定履歴データを生成できない。日時={datetimeString}。{dataString}", DebugLog.Division.Error);
                 return null;
             }
-            itemsIndex++;   // 読込位置を1つ進める
+            itemsIndex++;   // 読込位置を1つ進める（曜日を読み飛ばす）
 
             // 要素数が少ない場合
             if (columns.Length <= itemsIndex)

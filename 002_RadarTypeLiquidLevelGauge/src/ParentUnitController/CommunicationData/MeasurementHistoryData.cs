@@ -103,12 +103,11 @@ internal class GetMeasurementHistoryResponseData : BaseData
     /// </summary>
     public static GetMeasurementHistoryResponseData CreateFromReceivedItems(string[] columns)
     {
-        // An empty reply counts as a successful read with an empty unit ID and null Items, not an
-        // empty array.
+        // An empty reply counts as a successful read with an empty unit ID and no items.
         if (!columns.Any())
         {
             DebugLog.PutLog("測定履歴データなし。", DebugLog.Division.Information);
-            return new GetMeasurementHistoryResponseData(true, string.Empty, null);
+            return new GetMeasurementHistoryResponseData(true, string.Empty, new MeasurementHistory[0]);
         }
 
         var columnLog = $"columns=【{string.Join(",", columns)}】";
