@@ -287,7 +287,7 @@ namespace JALDETIX.Win.Common
                 return false;
             }
 
-            // コピー先のディレクトリがなければ作成する。フォルダのないファイル名はカレントディレクトリ
+            // コピー先のディレクトリがなければ作成する。フォルダのないファイル名はカレントディレクトリへコピーする
             if (destinationDir.Length > 0 && !Directory.Exists(destinationDir))
             {
                 try
