@@ -97,13 +97,13 @@ namespace JALDETIX.Win.Common
         {
             // A missing or unparseable value gives 0. Parsing uses the current culture, so the
             // decimal separator depends on the machine.
-            float no = 0;
+            float readIniFloat = 0;
             if (float.TryParse(GetIniString(iniPath, section, entry), out var result))
             {
-                no = result;
+                readIniFloat = result;
             }
 
-            return no;
+            return readIniFloat;
         }
 
         /// <summary>
@@ -116,34 +116,34 @@ namespace JALDETIX.Win.Common
         /// <returns></returns>
         public static int GetIniIntegerHex(string iniPath, string section, string entry, int def)
         {
-            var defReset = def;
+            var readIniNum = def;
 
             // NumberStyles.HexNumber rejects a "0x" prefix, so "0x1F" falls back to def while "1F"
             // gives 31.
             if (int.TryParse(GetIniString(iniPath, section, entry), NumberStyles.HexNumber, null, out var parseOutput))
             {
-                defReset = parseOutput;
+                readIniNum = parseOutput;
             }
 
-            return defReset;
+            return readIniNum;
         }
 
         public static int GetIniIntegerHex(string iniPath, string section, string entry, string def)
         {
-            var defReset = 0;
+            var readIniNum = 0;
 
             if (int.TryParse(GetIniString(iniPath, section, entry), NumberStyles.HexNumber, null, out var parseOutput))
             {
-                defReset = parseOutput;
+                readIniNum = parseOutput;
             }
             else
             {
                 // def is parsed only on fallback and must be valid hex, or a FormatException
                 // escapes.
-                defReset = int.Parse(def, NumberStyles.HexNumber, null);
+                readIniNum = int.Parse(def, NumberStyles.HexNumber, null);
             }
 
-            return defReset;
+            return readIniNum;
         }
 
         /// <summary>

@@ -103,8 +103,7 @@ namespace JALDETIX.Win.Common
 
             try
             {
-                var tmpList = _items.Select(n => n.DeepCopy()).ToList();
-                return tmpList;
+                return _items.Select(n => n.DeepCopy()).ToList();
             }
             finally
             {
@@ -211,12 +210,12 @@ namespace JALDETIX.Win.Common
                     // the header row.
                     var rows = loadStr.Split(_fileReturnCodeArray, StringSplitOptions.RemoveEmptyEntries);
 
-                    var isFirst = false;
+                    var isHeaderSkipped = false;
                     foreach (var row in rows)
                     {
-                        if (isFirst == false)
+                        if (isHeaderSkipped == false)
                         {
-                            isFirst = true;
+                            isHeaderSkipped = true;
                             continue;
                         }
 
@@ -315,7 +314,7 @@ namespace JALDETIX.Win.Common
         /// <returns></returns>
         public bool SaveToTsv(bool forceSave, out string errorMessage)
         {
-            var isLoad = true;
+            var isSaved = true;
             errorMessage = null;
 
             // Without forceSave, an unchanged editable list skips the write entirely. This check
@@ -360,7 +359,7 @@ namespace JALDETIX.Win.Common
             }
             catch (Exception ex)
             {
-                isLoad = false;
+                isSaved = false;
                 errorMessage = $"{_filePath}の保存に失敗。{ex}";
             }
             finally
@@ -368,7 +367,7 @@ namespace JALDETIX.Win.Common
                 _mutex.ReleaseMutex();
             }
 
-            return isLoad;
+            return isSaved;
         }
         
         protected abstract string[] ToColumns(T item);
@@ -424,7 +423,7 @@ namespace JALDETIX.Win.Common
         /// <returns></returns>
         public bool SaveToTsv(T data, out string errorMessage)
         {
-            var isLoad = true;
+            var isSaved = true;
             errorMessage = null;
 
             _mutex.WaitOne();
@@ -464,7 +463,7 @@ namespace JALDETIX.Win.Common
             }
             catch (Exception ex)
             {
-                isLoad = false;
+                isSaved = false;
                 errorMessage = $"{_filePath}の保存に失敗。{ex}";
             }
             finally
@@ -472,7 +471,7 @@ namespace JALDETIX.Win.Common
                 _mutex.ReleaseMutex();
             }
 
-            return isLoad;
+            return isSaved;
         }
     }
 }

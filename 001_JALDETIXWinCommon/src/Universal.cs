@@ -318,7 +318,7 @@ namespace JALDETIX.Win.Common
 
         /// <summary>
         /// インターバルを満たしている時刻かどうか
-        /// 所定のインターバル$INTERVAL$分間隔、前後の時刻$THRESHOLD$分以内であれば成功する
+        /// 所定のインターバルintervalMinutes分間隔の時刻から、前後toleranceMinutes分以内であれば成功する
         /// </summary>
         /// <param name="dateTime">判定したい時刻</param>
         /// <param name="intervalMinutes">インターバル（分単位）</param>

@@ -27,7 +27,7 @@ namespace JALDETIX.Win.Common
 			}
 			catch (Exception ex)
 			{
-								DebugLog.PutLog(ex.ToString(), DebugLog.Division.Error);
+				DebugLog.PutLog(ex.ToString(), DebugLog.Division.Error);
 			}
 			finally
 			{
@@ -59,7 +59,7 @@ namespace JALDETIX.Win.Common
 			}
 			catch (Exception ex)
 			{
-								DebugLog.PutLog(ex.ToString(), DebugLog.Division.Error);
+				DebugLog.PutLog(ex.ToString(), DebugLog.Division.Error);
 				return default(T);
 			}
 			finally
