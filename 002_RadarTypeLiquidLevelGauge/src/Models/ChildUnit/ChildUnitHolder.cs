@@ -63,14 +63,14 @@ namespace RadarTypeLiquidLevelGauge.Models.ChildUnit
 			}
 			// Only a changed value is logged, but the receive time and property notifications are
 			// updated on every call.
-			var temp = (childUnit.RemainingRate != remainingRate || childUnit.CommunicationFailedCount != communicationFailedCount || childUnit.IsCommunicationSuccessful != isCommunicationSuccessful);
+			var isChanged = childUnit.RemainingRate != remainingRate || childUnit.CommunicationFailedCount != communicationFailedCount || childUnit.IsCommunicationSuccessful != isCommunicationSuccessful;
 			childUnit.RemainingRate = remainingRate;
 			childUnit.CommunicationFailedCount = communicationFailedCount;
 			childUnit.IsCommunicationSuccessful = isCommunicationSuccessful;
 			// The receive time is the local time at which this update happened, not a time
 			// reported by the sensor.
 			childUnit.LastReceiveDate = DateTime.Now;
-			if (temp)
+			if (isChanged)
 			{
 				DebugLog.PutLog($"子機情報を更新。{childUnit}");
 			}

@@ -28,12 +28,12 @@ namespace RadarTypeLiquidLevelGauge.Models.ChildUnitSetting
         public int RemainingMediumThreshold { get; private set; } = 30;
         public int RemainingLowThreshold { get; private set; } = 10;
 
-        public System.Windows.Media.Brush BackgroundFull { get; private set; } = Brushes.LightSkyBlue;
-        public System.Windows.Media.Brush BackgroundHigh { get; private set; } = Brushes.LightGreen;
-        public System.Windows.Media.Brush BackgroundMedium { get; private set; } = Brushes.White;
-        public System.Windows.Media.Brush BackgroundLow { get; private set; } = Brushes.Yellow;
-        public System.Windows.Media.Brush BackgroundCritical { get; private set; } = Brushes.Red;
-        public System.Windows.Media.Brush BackgroundFailedCommunication { get; private set; } = Brushes.Gray;
+        public Brush BackgroundFull { get; private set; } = Brushes.LightSkyBlue;
+        public Brush BackgroundHigh { get; private set; } = Brushes.LightGreen;
+        public Brush BackgroundMedium { get; private set; } = Brushes.White;
+        public Brush BackgroundLow { get; private set; } = Brushes.Yellow;
+        public Brush BackgroundCritical { get; private set; } = Brushes.Red;
+        public Brush BackgroundFailedCommunication { get; private set; } = Brushes.Gray;
 
         public ChildUnitSetting(
             int machineNo,

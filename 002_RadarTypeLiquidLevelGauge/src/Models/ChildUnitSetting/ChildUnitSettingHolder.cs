@@ -59,9 +59,9 @@ namespace RadarTypeLiquidLevelGauge.Models.ChildUnitSetting
             var list = new List<ChildUnitSetting>();
             for (int machineNo = 1; machineNo <= 15; ++machineNo)
             {
-                var temp = itemArray.FirstOrDefault(n => n.MachineNo == machineNo);
+                var existingSetting = itemArray.FirstOrDefault(n => n.MachineNo == machineNo);
                 // The default unit ID is machineNo + 1 as four digits, so unit 3 gets "0004".
-                list.Add(temp ?? new ChildUnitSetting(machineNo, string.Format("{0:D4}", machineNo + 1)));
+                list.Add(existingSetting ?? new ChildUnitSetting(machineNo, string.Format("{0:D4}", machineNo + 1)));
             }
             this.SetItems(list.OrderBy(n => n.MachineNo).ToList());
         }

@@ -144,7 +144,7 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 			}
 
 			int itemsIndex = 0;
-			var obj = new List<object>();
+			var itemList = new List<object>();
 			foreach ( var parse in ParseConfigurations )
 			{
 				if ( items.Length <= itemsIndex )
@@ -158,7 +158,7 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 					{
 						// Casts rely on the first five configurations having parsed successfully
 						// in their fixed order: DateTime, int, string, int, string.
-						toData = new MeasuredItem( (DateTime)obj[0], (int)obj[1], (string)obj[2], (int)obj[3], (string)obj[4], "" );
+						toData = new MeasuredItem( (DateTime)itemList[0], (int)itemList[1], (string)itemList[2], (int)itemList[3], (string)itemList[4], "" );
 						return true;
 					}
 					else
@@ -169,22 +169,22 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 				}
 
 
-				(string rtn, object val) = parse.TryParseFunc( parse.Title, items[ itemsIndex ], parse.MaxLength );
-				if ( !string.IsNullOrEmpty( rtn ) )
+				(string parseError, object value) = parse.TryParseFunc( parse.Title, items[ itemsIndex ], parse.MaxLength );
+				if ( !string.IsNullOrEmpty( parseError ) )
 				{
 					// Any failing column rejects the whole row; the message carries the raw value
 					// and its column index.
-					errorMessage = $"{rtn} 値={items[ itemsIndex ]} itemsIndex={itemsIndex}";
+					errorMessage = $"{parseError} 値={items[ itemsIndex ]} itemsIndex={itemsIndex}";
 					return false;
 				}
 
-				obj.Add( val );
+				itemList.Add( value );
 				// Each configuration consumes exactly one column in order, so column position in
 				// the file must match this array.
 				itemsIndex++;
 			}
 
-			toData = new MeasuredItem( (DateTime)obj[0], (int)obj[1], (string)obj[2], (int)obj[3], (string)obj[4], (string)obj[5] );
+			toData = new MeasuredItem( (DateTime)itemList[0], (int)itemList[1], (string)itemList[2], (int)itemList[3], (string)itemList[4], (string)itemList[5] );
 			return true;
 		}
 
@@ -197,7 +197,7 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 		{
 			// Column order must stay in step with ParseConfigurations and ColumnTitles, or rows
 			// written here will not read back.
-			var row = new[] {
+			return new[] {
 					$"{data.MeasurementDateTime:yyyy/MM/dd HH:mm:ss}",
 					$"{data.MachineNo}",
 					data.UnitId,
@@ -205,8 +205,6 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 					data.Comment,
 					data.Comment2
 			};
-
-			return row;
 		}
 
 		/// <summary>
@@ -229,8 +227,7 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 		{
 			// Machine number, unit ID and comments come from the current setting, not from the
 			// received data.
-			var obj = new MeasuredItem( receivedData.MeasurementDateTime, setting.MachineNo, setting.UnitId, receivedData.RemainingRate, setting.Comment, setting.Comment2 );
-			return obj;
+			return new MeasuredItem( receivedData.MeasurementDateTime, setting.MachineNo, setting.UnitId, receivedData.RemainingRate, setting.Comment, setting.Comment2 );
 		}
 		#endregion
 	}

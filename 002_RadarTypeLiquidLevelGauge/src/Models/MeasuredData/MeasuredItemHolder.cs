@@ -38,13 +38,11 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 		{
 			// One file per day, e.g. 2024-03-05 maps to
 			// DataDirectory\2024\202403\MeasuredData_20240305.tsv.
-			string path = Path.Combine(
+			return Path.Combine(
 				ApplicationConfiguration.DataDirectory,
 				$"{measuredDateTime:yyyy}",
 				$"{measuredDateTime:yyyyMM}",
 				$"MeasuredData_{measuredDateTime:yyyyMMdd}.tsv" );
-
-			return path;
 		}
 
 		/// <summary>
@@ -87,7 +85,6 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 					foreach ( var month in monthPaths )//年月フォルダ
 					{
 						//測定履歴ファイルを格納
-						var files = Directory.GetFiles( month );
 						var fileNames = Directory.GetFiles( month )
 							.Where(
 								file =>
@@ -185,10 +182,10 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 
 		public void AddItem( MeasuredItem item )
 		{
-			var lst = GetItems().ToList();
+			var items = GetItems().ToList();
 			// Rejects exact duplicates only; a reading with the same time but a different value is
 			// still added.
-			if ( lst.Any( n => n.EqualsValue( item ) ) )
+			if ( items.Any( n => n.EqualsValue( item ) ) )
 			{
 
 				JALDETIX.Win.Common.DebugLog.PutLog(
@@ -198,10 +195,10 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 				return;
 			}
 
-			lst.Add( item );
+			items.Add( item );
 			// Kept sorted by time, then machine number, so the saved file stays in chronological
 			// order.
-			SetItems( lst.OrderBy( n => n.MeasurementDateTime ).ThenBy( n => n.MachineNo ).ToList() );
+			SetItems( items.OrderBy( n => n.MeasurementDateTime ).ThenBy( n => n.MachineNo ).ToList() );
 		}
 	}
 }

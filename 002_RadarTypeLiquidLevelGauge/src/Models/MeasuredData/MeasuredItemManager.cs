@@ -282,11 +282,11 @@ namespace RadarTypeLiquidLevelGauge.Models.MeasuredData
 				await _semaphore.WaitAsync();
 				// Only loading the file is locked; filtering works on the loaded copy outside the
 				// semaphore.
-				MeasuredItemHolder temp = new MeasuredItemHolder(needsToLoad: true, current);
+				MeasuredItemHolder holder = new MeasuredItemHolder(needsToLoad: true, current);
 				_semaphore.Release();
-				MeasuredItem[] pr = temp.GetItems();
+				MeasuredItem[] loadedItems = holder.GetItems();
 				// A null or empty unit ID returns every sensor's items in the range.
-				MeasuredItem[] data = string.IsNullOrEmpty(unitId) ? pr.Where(n => fromDateTime <= n.MeasurementDateTime && n.MeasurementDateTime <= toDateTime).ToArray() : pr.Where(n => n.UnitId == unitId && fromDateTime <= n.MeasurementDateTime && n.MeasurementDateTime <= toDateTime).ToArray();
+				MeasuredItem[] data = string.IsNullOrEmpty(unitId) ? loadedItems.Where(n => fromDateTime <= n.MeasurementDateTime && n.MeasurementDateTime <= toDateTime).ToArray() : loadedItems.Where(n => n.UnitId == unitId && fromDateTime <= n.MeasurementDateTime && n.MeasurementDateTime <= toDateTime).ToArray();
 				if (data.Any())
 				{
 					ret.AddRange(data);

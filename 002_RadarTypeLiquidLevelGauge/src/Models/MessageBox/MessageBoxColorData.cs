@@ -150,10 +150,10 @@ namespace RadarTypeLiquidLevelGauge.Models.MessageBox
 				if ( dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK )
 				{
 					// 色情報を更新
-					var drawinColor = dlg.Color;
+					var drawingColor = dlg.Color;
 					// System.Drawing color channels are copied one by one into a WPF color,
 					// keeping alpha; the dialog result is never applied on Cancel.
-					var color = System.Windows.Media.Color.FromArgb( drawinColor.A, drawinColor.R, drawinColor.G, drawinColor.B );
+					var color = System.Windows.Media.Color.FromArgb( drawingColor.A, drawingColor.R, drawingColor.G, drawingColor.B );
 					// A new brush is assigned rather than mutating the old one, so the setter sees
 					// a different reference and raises the change notification.
 					Color = new SolidColorBrush( color );

@@ -44,7 +44,7 @@ namespace RadarTypeLiquidLevelGauge.Models.ParentUnitDebugLog
                             // Drops the first character of the message. The IsNullOrEmpty check
                             // above ensures at least one character, so Substring(1) cannot throw;
                             // a one-character message logs as empty.
-                            var message = string.Format("{0}", getData.Message).Substring(1);
+                            var message = getData.Message.Substring(1);
                             DebugLog.PutLog("【親機ログ】\n" + message + "\n");
                         }
                     }

@@ -56,9 +56,9 @@ namespace RadarTypeLiquidLevelGauge.Models.SystemSetting
         }
 
         /// <summary>
-        /// 測定値のアイテムを、csvファイルの文字列配列へ変換し返却
+        /// システム設定を、tsvファイルの文字列配列へ変換し返却
         /// </summary>
-        /// <param name="item">測定値のアイテム</param>
+        /// <param name="item">システム設定</param>
         protected override string[] ToColumns(SystemSetting item)
         {
             return SystemSetting.ToColumns(item);

@@ -118,7 +118,7 @@ namespace RadarTypeLiquidLevelGauge.Models.UserOutputCsv
             // 24-hour clock.
             return new[]
             {
-                             string.Format("{0:yyyy/MM/dd HH:mm:ss}", data.MeasuredDateTime), // 測定日時
+                string.Format("{0:yyyy/MM/dd HH:mm:ss}", data.MeasuredDateTime), // 測定日時
                 string.Format("{0}", data.MachineNo), // 号機No
                 string.Format("{0}", data.RemainingRate), // 残量率
                 data.Comment, // コメント

@@ -30,9 +30,9 @@ namespace RadarTypeLiquidLevelGauge.Models.UserOutputCsv
         }
 
         /// <summary>
-        /// 測定値のアイテムを、csvファイルの文字列配列へ変換し返却
+        /// ユーザ出力CSVアイテムを、csvファイルの文字列配列へ変換し返却
         /// </summary>
-        /// <param name="item">測定値のアイテム</param>
+        /// <param name="item">ユーザ出力CSVアイテム</param>
         protected override string[] ToColumns(UserOutputCsvItem item)
         {
             return UserOutputCsvItem.ToColumns(item);
