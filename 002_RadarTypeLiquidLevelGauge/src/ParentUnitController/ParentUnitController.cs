@@ -567,7 +567,7 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController
         /// Lets the UI layer ask the holder to raise its change notification; this does not take
         /// the semaphore.
         /// </summary>
-        public void RaisedPropertyChangedChildUnitHolder()
+        public void RaisePropertyChangedChildUnitHolder()
         {
             _childUnitHolder.RaisePropertyChanged();
         }

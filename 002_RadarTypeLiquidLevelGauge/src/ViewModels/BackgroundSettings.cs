@@ -115,7 +115,7 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
             {
                 // Text that does not parse, for example "12a", is ignored: the last valid value is
                 // kept, and OK is not re-evaluated.
-                var (success, threshold) = SetThreshold(value);
+                var (success, threshold) = ParseThreshold(value);
                 if (!success)
                     return;
 
@@ -144,7 +144,7 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
             set
             {
                 // Text that does not parse is ignored and the previous value is kept.
-                var (success, threshold) = SetThreshold(value);
+                var (success, threshold) = ParseThreshold(value);
                 if (!success)
                     return;
 
@@ -171,7 +171,7 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
             set
             {
                 // Text that does not parse is ignored and the previous value is kept.
-                var (success, threshold) = SetThreshold(value);
+                var (success, threshold) = ParseThreshold(value);
                 if (!success)
                     return;
 
@@ -198,7 +198,7 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
             set
             {
                 // Text that does not parse is ignored and the previous value is kept.
-                var (success, threshold) = SetThreshold(value);
+                var (success, threshold) = ParseThreshold(value);
                 if (!success)
                     return;
 
@@ -209,7 +209,7 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
 
         #endregion
 
-        #region GetThreshold,SetThreshold
+        #region GetThreshold,ParseThreshold
 
         /// <summary>
         /// 水位残量閾値をint？で受け取り、文字列で返却する
@@ -229,7 +229,7 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
         /// </summary>
         /// <param name="text"></param>
         /// <returns></returns>
-        private static (bool Success, int? Threshold) SetThreshold(string text)
+        private static (bool Success, int? Threshold) ParseThreshold(string text)
         {
             // 文字列が空の場合、完全に消去したいので、nullをValueとして返す
             if (string.IsNullOrEmpty(text))

@@ -40,8 +40,8 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
             ChildUnit = childUnit;
             DigitalOutputDelegate = digitalOutput;
             ClickDelegate = showGraphWindow;
-            BackgroundSettingsAsyncAsync = showBackgroundSettingsAsync;
-            EditChildUnitIdAsyncAsync = editChildUnitIdAsync;
+            ShowBackgroundSettingsAsync = showBackgroundSettingsAsync;
+            EditChildUnitIdAsync = editChildUnitIdAsync;
             EditChildCommentAsync = editChildCommentAsync;
             EditChildComment2Async = editChildComment2Async;
             IsPairedButMeasurementNotStarted = isPairedButMeasurementNotStarted;
@@ -77,12 +77,12 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
                 _editingChildId = value;
                 // The returned task is neither awaited nor checked, so the text box keeps the new
                 // text even if the edit callback rejects it.
-                EditChildUnitIdAsyncAsync(ChildUnit, value);
+                EditChildUnitIdAsync(ChildUnit, value);
             }
         }
         #endregion
 
-        private Func<ChildUnit, string, Task<bool>> EditChildUnitIdAsyncAsync { get; }
+        private Func<ChildUnit, string, Task<bool>> EditChildUnitIdAsync { get; }
 
         #region ChildCommentText 変更通知プロパティ
 
@@ -305,13 +305,13 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
         /// <summary>
         /// 背景色設定を開くボタンコマンドの処理
         /// </summary>
-        private Func<ChildUnit, Task> BackgroundSettingsAsyncAsync { get; }
+        private Func<ChildUnit, Task> ShowBackgroundSettingsAsync { get; }
 
         private async void BackgroundSettingsAsync()
         {
             // async void: an exception from the delegate is not caught here and goes to the UI
             // synchronization context.
-            await BackgroundSettingsAsyncAsync(ChildUnit);
+            await ShowBackgroundSettingsAsync(ChildUnit);
         }
 
 

@@ -273,7 +273,7 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
             // raises change so the buttons redraw.
             settings.SetChildUnitSetting(childUnit.Setting);
             await _parentUnitController.SaveChildSettings(childUnit.Setting.MachineNo);
-            _parentUnitController.RaisedPropertyChangedChildUnitHolder();
+            _parentUnitController.RaisePropertyChangedChildUnitHolder();
         }
 
         /// <summary>

@@ -107,14 +107,14 @@ namespace RadarTypeLiquidLevelGauge.ViewModels
             DateTime? retFromDate;
             DateTime? retToDate;
 
-            using (var selPeridVM = new SelectPeriodViewModel(fromDate, toDate))
+            using (var selectPeriodViewModel = new SelectPeriodViewModel(fromDate, toDate))
             {
-                vm.Messenger.Raise(new TransitionMessage(selPeridVM, "ShowDialogSelectPeriodCommand"));
+                vm.Messenger.Raise(new TransitionMessage(selectPeriodViewModel, "ShowDialogSelectPeriodCommand"));
                 // The dates are returned even when OK was not pressed, so callers must check
                 // okPushed before applying them.
-                okPushed = selPeridVM._applied;
-                retFromDate = selPeridVM.FromDate;
-                retToDate = selPeridVM.ToDate;
+                okPushed = selectPeriodViewModel._applied;
+                retFromDate = selectPeriodViewModel.FromDate;
+                retToDate = selectPeriodViewModel.ToDate;
             }
 
             return (okPushed, retFromDate, retToDate);

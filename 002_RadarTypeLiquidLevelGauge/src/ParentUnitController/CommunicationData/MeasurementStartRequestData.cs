@@ -98,7 +98,7 @@ namespace RadarTypeLiquidLevelGauge.ParentUnitController.CommunicationData
             }
 
             // カンマ区切りにして返却
-            return string.Join(",", collect);
+            return string.Join(Division, collect);
         }
         #endregion
     }
